@@ -1,0 +1,7 @@
+namespace QuaraNo.Common.Imaging
+{
+    public enum ThumbnailScaling
+    {
+        ScaleFitByLimit
+    }
+}
