@@ -70,7 +70,6 @@ namespace QuaraNo.Common.Pdf.Render
                 thumbnail.Encode(stream, format, 90);
             }
 
-            target.Refresh();
             return target;
         }
     }
