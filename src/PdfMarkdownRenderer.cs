@@ -117,7 +117,7 @@ namespace QuaraNo.Common.Pdf.Markdown
                                 var parentIndent = 0;
                                 for (var par = root.Parent; par != null; par = par.Parent)
                                 {
-                                    if (par?.Element is List)
+                                    if (par.Element is List)
                                     {
                                         parentIndent++;
                                     }
@@ -171,7 +171,7 @@ namespace QuaraNo.Common.Pdf.Markdown
                         case BlockTag.SetextHeading:
                             if (node.IsOpening)
                             {
-                                if (root?.Element is ListItem listItem)
+                                if (root.Element is ListItem listItem)
                                 {
                                     if (!listItem.Chunks.Any())
                                     {
@@ -200,7 +200,7 @@ namespace QuaraNo.Common.Pdf.Markdown
                 }
                 else if (node.Inline != null)
                 {
-                    Console.WriteLine($"Markdown inline tag: {node.Inline.Tag}, content={node?.Inline?.LiteralContent}");
+                    Console.WriteLine($"Markdown inline tag: {node.Inline.Tag}, content={node.Inline.LiteralContent}");
 
                     switch (node.Inline.Tag)
                     {
@@ -240,7 +240,7 @@ namespace QuaraNo.Common.Pdf.Markdown
                                 break;
                             }
 
-                            if (string.IsNullOrEmpty(node?.Inline.TargetUrl))
+                            if (string.IsNullOrEmpty(node.Inline.TargetUrl))
                             {
                                 break;
                             }
