@@ -257,7 +257,7 @@ namespace QuaraNo.Common.Pdf.Markdown
                                 break;
                             }
 
-                            var itextImage = global::iTextSharp.text.Image.GetInstance(image.FullName);
+                            var itextImage = Image.GetInstance(image.FullName);
                             itextImage.ScaleToFit(15f.CmToDots(), 15f.CmToDots());
                             itextImage.SpacingBefore = 10f;
                             itextImage.SpacingAfter = 1f;
